@@ -53,6 +53,7 @@ namespace IPMIAdmin
         private string mPara_CheckMCInfo;
         private string mPara_GetSensorInfo;
         private string mPara_Reset;
+        private string mPara_Reboot;
         private string mPara_PowerDown;
         private string mPara_PowerUp;
         private string mPara_SEL_Info;
@@ -175,10 +176,12 @@ namespace IPMIAdmin
         private void GenerateParameter()
         {
             mStr_UserAndPW = " -U " + mPara_USER + " -P " + mPara_PW;
+            mPara_Connect = " health -N " + mPara_IP_Selected + mStr_UserAndPW + " -F lan2";
             mPara_Discovery = " discover -g " + " -b " + mPara_IP_Discovery_Start + " -e " + mPara_IP_Discovery_Stop;
             mPara_CheckMCInfo = " health -c -N " + mPara_IP_Selected + mStr_UserAndPW + " -F lan2";
             mPara_GetSensorInfo = " sensor -c -N " + mPara_IP_Selected + mStr_UserAndPW + " -F lan2";
             mPara_Reset = " reset -r -N " + mPara_IP_Selected + mStr_UserAndPW + " -F lan2";
+            mPara_Reboot = " reset -c -N " + mPara_IP_Selected + mStr_UserAndPW + " -F lan2";
             mPara_PowerDown = " reset -d -N " + mPara_IP_Selected + mStr_UserAndPW + " -F lan2";
             mPara_PowerUp = " reset -u -N " + mPara_IP_Selected + mStr_UserAndPW + " -F lan2";
             if (IS_SEL_USING_IPMI_UTIL)
@@ -327,7 +330,7 @@ namespace IPMIAdmin
             startInfo.RedirectStandardInput = false;
             startInfo.FileName = mPath_IPMI_UTIL;
             startInfo.Arguments = mPara_Connect;
-            Tools.Utility_General.LogLineWithTime(mSetting_AutoLogEnabled, mDetailLogFileName, startInfo.FileName + startInfo.Arguments);
+            Tools.Utility_General.LogLineWithTime(mSetting_AutoLogEnabled, mDetailLogFileName, HidePassword(startInfo.FileName + startInfo.Arguments));
             startInfo.WindowStyle = ProcessWindowStyle.Normal;
             mProcess.StartInfo = startInfo;
             mProcess.Start();
@@ -337,10 +340,15 @@ namespace IPMIAdmin
         private void btn_disconnect_Click(object sender, RoutedEventArgs e)
         {
             Tools.Utility_TextBlockInline.TbkInlinesAdd_Highlight("btn_disconnect_Click" + "\n", tbk_detail, mShowDetail, false, mDetailLogFileName);
+            StopProcess(mProcess);
         }
 
-        private void btn_power_reboot_Click(object sender, RoutedEventArgs e)
+        async private void btn_power_reboot_Click(object sender, RoutedEventArgs e)
         {
+            Tools.Utility_TextBlockInline.TbkInlinesAdd_Highlight("btn_power_reboot_Click" + "\n", tbk_detail, mShowDetail, false, mDetailLogFileName);
+            EnableButtons(false);
+            await RebootAsync();
+            EnableButtons(true);
         }
 
         private async void btn_discovery_Click(object sender, RoutedEventArgs e)
@@ -499,6 +507,8 @@ namespace IPMIAdmin
                 scb.Color = Colors.Black;
                 g_page_commandlist.Visibility = Visibility.Visible;
                 LoadIni();
+                GenerateParameter();
+                UpdateCommandList();
             }
             else
             {
@@ -506,6 +516,33 @@ namespace IPMIAdmin
                 EnableButtons(true);
             }
             mIsCommandListPage = !mIsCommandListPage;
+        }
+
+        private void UpdateCommandList()
+        {
+            List<IPMI_CMD> commands = new List<IPMI_CMD>();
+            int delay_General = mRetryDelayTime * 1000;
+            string path_SEL = IS_SEL_USING_IPMI_UTIL ? mPath_IPMI_UTIL : mPath_IPMI_TOOL;
+            int delay_SEL = IS_SEL_USING_IPMI_UTIL ? delay_General : 0;
+            AddCommand(commands, "Connect", mPath_IPMI_UTIL + mPara_Connect, 0);
+            AddCommand(commands, "Discovery", mPath_IPMI_UTIL + mPara_Discovery, 0);
+            AddCommand(commands, "CheckMCInfo", mPath_IPMI_UTIL + mPara_CheckMCInfo, delay_General);
+            AddCommand(commands, "GetSensorInfo", mPath_IPMI_UTIL + mPara_GetSensorInfo, delay_General);
+            AddCommand(commands, "Reset", mPath_IPMI_UTIL + mPara_Reset, delay_General);
+            AddCommand(commands, "Reboot", mPath_IPMI_UTIL + mPara_Reboot, delay_General);
+            AddCommand(commands, "PowerDown", mPath_IPMI_UTIL + mPara_PowerDown, delay_General);
+            AddCommand(commands, "PowerUp", mPath_IPMI_UTIL + mPara_PowerUp, delay_General);
+            AddCommand(commands, "SOL Info", mPath_IPMI_TOOL + mPara_SOL_Info, 0);
+            AddCommand(commands, "SOL", (IS_IPMI_UTIL ? mPath_IPMI_UTIL : mPath_IPMI_TOOL) + mPara_SOL, 0);
+            AddCommand(commands, "SEL Info", path_SEL + mPara_SEL_Info, delay_SEL);
+            AddCommand(commands, "SEL List", path_SEL + mPara_SEL_List, delay_SEL);
+            AddCommand(commands, "SEL Clear", path_SEL + mPara_SEL_Clear, delay_SEL);
+            dg_commandlist.ItemsSource = commands;
+        }
+
+        private void AddCommand(List<IPMI_CMD> commands, string description, string command, int delay_MS)
+        {
+            commands.Add(new IPMI_CMD { Index = commands.Count + 1, Delay_MS = delay_MS, Description = description, Command = HidePassword(command) });
         }
 
         private void btn_setting_Click(object sender, RoutedEventArgs e)
@@ -900,6 +937,14 @@ namespace IPMIAdmin
             return Task.Run(() =>
             {
                 return Command_IPMI_UTIL_General(mPara_Reset, "Reset");
+            });
+        }
+
+        private Task<bool> RebootAsync()
+        {
+            return Task.Run(() =>
+            {
+                return Command_IPMI_UTIL_General(mPara_Reboot, "Reboot");
             });
         }
 
@@ -1617,7 +1662,7 @@ namespace IPMIAdmin
                         Tools.Utility_General.SaveLogWithTime(mLogFolder, mLogFilename, "BurnHTTPS");
                     }
 
-                    await DownloadFileAsync();
+                    bool isSuccess = await DownloadFileAsync();
 
                     SetLock(IS_LOCK_FIX_TIME, false);
 
@@ -1629,6 +1674,7 @@ namespace IPMIAdmin
                         tbk_burn_in_test_status.Text += "\nWaitForThisRoundDone";
                     }));
 
+                    SetBurnInWait(isSuccess ? "success" : "failure");
                     Tools.Utility_General.SaveLogWithTime(mLogFolder, mLogFilename, string.Format("BurnIn Round {0}: ThisRoundDone", count_Actual));
 
                     Tools.Utility_General.LogLineWithTime("While B");
