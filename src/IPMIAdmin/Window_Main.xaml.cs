@@ -129,8 +129,8 @@ namespace IPMIAdmin
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             Tools.Utility_General.LogLineWithTime(mSetting_AutoLogEnabled, mDetailLogFileName, "Window_Loaded (Main)");
-            mIsWindowLoaded = true;
             Init();
+            mIsWindowLoaded = true;
         }
 
         private void Window_Closed(object sender, EventArgs e)
