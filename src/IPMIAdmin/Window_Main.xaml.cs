@@ -613,9 +613,9 @@ namespace IPMIAdmin
             mIniManager.WriteIniFile("IPMI", "USER", mPara_USER);
             mIniManager.WriteIniFile("IPMI", "PW", mPara_PW);
 
-            mIniManager.WriteIniFile("HTTPS", "IP", tbx_https_ip.Text);
-            mIniManager.WriteIniFile("HTTPS", "FilePath", tbx_https_remote_file_path.Text);
-            mIniManager.WriteIniFile("HTTPS", "FileName", tbx_https_local_file_name.Text);
+            mIniManager.WriteIniFile("HTTPS", "IP", mPara_HTTPS_Server_IP);
+            mIniManager.WriteIniFile("HTTPS", "FilePath", mPara_HTTPS_Remote_Server_Filepath);
+            mIniManager.WriteIniFile("HTTPS", "FileName", mPara_HTTPS_Local_SD_Filename);
 
             mIniManager.WriteIniFile("Download_V2", "FileName", tbx_download_v2_local_file_name.Text);
             mIniManager.WriteIniFile("Download_V2", "PktSize", tbx_download_v2_pktsize.Text);
