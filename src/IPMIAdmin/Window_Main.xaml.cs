@@ -110,6 +110,7 @@ namespace IPMIAdmin
         private readonly bool IS_SEL_USING_IPMI_UTIL = false;
 
         private string mLog_IPMI_UTIL_General = "";
+        private object mLog_IPMI_UTIL_GeneralLock = new object();
 
         private bool mSetting_AutoLogEnabled = false;
         private bool mSetting_HideDetailEnabled = true;
@@ -1168,9 +1169,9 @@ namespace IPMIAdmin
                 // Set IP address
                 StartProcess(para_Prefix, description, "Set IP Address", string.Format("12 04 00{0}", GetHexIP_X2(mPara_HTTPS_Server_IP)), startInfo, OutputHandler_IPMI_UTIL_Download, tbk_detail_download, false);
                 // Send file path
-                StartProcess(para_Prefix, description, "Set File Path", string.Format("15 {0:X2} 00{1}", mPara_HTTPS_Remote_Server_Filepath.Length % 256, GetHex_X2(mPara_HTTPS_Remote_Server_Filepath)), startInfo, OutputHandler_IPMI_UTIL_Download, tbk_detail_download, false);
+                StartProcess(para_Prefix, description, "Set File Path", string.Format("15 {0:X2} 00{1}", Encoding.UTF8.GetByteCount(mPara_HTTPS_Remote_Server_Filepath) % 256, GetHex_X2(mPara_HTTPS_Remote_Server_Filepath)), startInfo, OutputHandler_IPMI_UTIL_Download, tbk_detail_download, false);
                 // Send file name
-                StartProcess(para_Prefix, description, "Set File Name", string.Format("13 {0:X2} 00{1}", mPara_HTTPS_Local_SD_Filename.Length % 256, GetHex_X2(mPara_HTTPS_Local_SD_Filename)), startInfo, OutputHandler_IPMI_UTIL_Download, tbk_detail_download, false);
+                StartProcess(para_Prefix, description, "Set File Name", string.Format("13 {0:X2} 00{1}", Encoding.UTF8.GetByteCount(mPara_HTTPS_Local_SD_Filename) % 256, GetHex_X2(mPara_HTTPS_Local_SD_Filename)), startInfo, OutputHandler_IPMI_UTIL_Download, tbk_detail_download, false);
                 // Start file download
                 StartProcess(para_Prefix, description, "Upgrade Start", "11 03 00 00 aa bb", startInfo, OutputHandler_IPMI_UTIL_Download, tbk_detail_download, false);
 
@@ -1569,14 +1570,14 @@ namespace IPMIAdmin
             Tools.Utility_General.LogLineWithTime(mSetting_AutoLogEnabled, mDetailLogFileName, outLine.Data);
             if (outLine.Data != null)
             {
-                mLog_IPMI_UTIL_General += outLine.Data + "\n";
+                lock (mLog_IPMI_UTIL_GeneralLock) mLog_IPMI_UTIL_General += outLine.Data + "\n";
                 if (!mSetting_HideDetailEnabled)
                 {
                     Tools.Utility_TextBlockInline.TbkInlinesAdd_Default(outLine.Data + "\n", tbk_detail, mShowDetail, false, mDetailLogFileName);
                 }
                 if(outLine.Data.Contains("error -1") || outLine.Data.Contains("less than minimum "))
                 {
-                    mLog_IPMI_UTIL_General = "";
+                    lock (mLog_IPMI_UTIL_GeneralLock) mLog_IPMI_UTIL_General = "";
                     if (mSetting_HideDetailEnabled)
                     {
                         Tools.Utility_TextBlockInline.TbkInlinesAdd_Default(".", tbk_detail, mShowDetail, false, mDetailLogFileName);

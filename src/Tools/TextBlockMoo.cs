@@ -1,8 +1,9 @@
 /*
  * Adds mouse selection to a TextBlock. Mouse down records the start pointer, and each move
  * repaints the previous drag range AliceBlue and the current one Wheat. Mouse up paints the final
- * range Yellow, stores its text in SelectedText and copies it to the clipboard. Highlighting sets
- * the Background of the text itself, so it stays in the inlines until it is repainted.
+ * range Yellow, stores its text in SelectedText, passes it to OnTextSelected subscribers and copies
+ * it to the clipboard. Highlighting sets the Background of the text itself, so it stays in the
+ * inlines until it is repainted.
  */
 using System;
 using System.Windows.Controls;
@@ -133,6 +134,7 @@ namespace Tools
                 mTextRange.ApplyPropertyValue(TextElement.BackgroundProperty,
                          new SolidColorBrush(Colors.Yellow));
                 SelectedText = mTextRange.Text;
+                RaiseEvent();
 
                 Clipboard.SetText(SelectedText);
 

@@ -25,8 +25,7 @@ namespace Tools
             for (var i = 0; i < childrenCount; i++)
             {
                 // Example: a search for a Button named ok visits the children in order and
-                // descends only into those that are not Buttons. A Button with another name is
-                // neither returned nor searched beneath.
+                // descends into each that is not returned, a Button with another name included.
                 var child = VisualTreeHelper.GetChild(parent, i);
                 // If the child is not of the request child type child
                 if (!(child is T))
@@ -49,6 +48,10 @@ namespace Tools
                         foundChild = (T)child;
                         break;
                     }
+
+                    // a T with another name may still hold the named T beneath it
+                    foundChild = FindChild<T>(child, childName);
+                    if (foundChild != null) break;
                 }
                 else
                 {
