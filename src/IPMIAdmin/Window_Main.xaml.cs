@@ -700,7 +700,7 @@ namespace IPMIAdmin
         private void btn_stop_burn_in_Click(object sender, RoutedEventArgs e)
         {
             mForceStop = true;
-            mIsBurnInIng = false;
+            mIsBurningIn = false;
             SetBurnInMask(false);
         }
 
@@ -1134,7 +1134,7 @@ namespace IPMIAdmin
             }
         }
 
-        private bool Command_IPMI_UTIL_DownloadFile(string para_IP_Selected, string para_Server_IP, string para_Server_Port, string para_Server_Filename)
+        private bool Command_IPMI_UTIL_DownloadFile(string para_IP_Selected, string para_Server_IP, string para_Server_Filepath, string para_Server_Filename)
         {
             string description = "[FW upgrade] ";
             Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -1271,7 +1271,7 @@ namespace IPMIAdmin
             return Regex.Replace(command, " -P (\"[^\"]*\"|\\S*)", " -P ****");
         }
 
-        private void StartProcess(string prefix, string description, string titie,  string command, ProcessStartInfo startInfo, Action<object, DataReceivedEventArgs> outputHandler_Download, System.Windows.Controls.TextBlock textBlock, bool defaultSuccess)
+        private void StartProcess(string prefix, string description, string title,  string command, ProcessStartInfo startInfo, Action<object, DataReceivedEventArgs> outputHandler_Download, System.Windows.Controls.TextBlock textBlock, bool defaultSuccess)
         {
             startInfo.Arguments = prefix + command;
             command = HidePassword(startInfo.FileName + startInfo.Arguments);
@@ -1279,9 +1279,9 @@ namespace IPMIAdmin
             {
                 return;
             }
-            Tools.Utility_General.LogLineWithTime(mSetting_AutoLogEnabled, mDetailLogFileName, description + titie + " ...");
+            Tools.Utility_General.LogLineWithTime(mSetting_AutoLogEnabled, mDetailLogFileName, description + title + " ...");
             Tools.Utility_General.LogLineWithTime(mSetting_AutoLogEnabled, mDetailLogFileName, command);
-            Tools.Utility_TextBlockInline.TbkInlinesAdd_Highlight(description + titie + " ...\n", textBlock, mShowDetail, false, mDetailLogFileName);
+            Tools.Utility_TextBlockInline.TbkInlinesAdd_Highlight(description + title + " ...\n", textBlock, mShowDetail, false, mDetailLogFileName);
             Tools.Utility_TextBlockInline.TbkInlinesAdd_Command(command + "\n", textBlock, mShowDetail, false, mDetailLogFileName);
             mIsSuccess = false;
             int index = 0;
@@ -1597,15 +1597,15 @@ namespace IPMIAdmin
             }
         }
 
-        private bool mIsBurnInIng = false;
+        private bool mIsBurningIn = false;
         private bool mIsBurnInWaiting = false;
         private int mBurnInDelayMs = 1000;
         private int mLockTimeMs = 15000;
         private bool IS_LOCK_FIX_TIME = false;
         private int GAP_MS = 100;
-        private void SetLock(bool iS_LOCK_FIX_TIME, bool shouldLock)
+        private void SetLock(bool isLockFixTime, bool shouldLock)
         {
-            if (!iS_LOCK_FIX_TIME & shouldLock)
+            if (!isLockFixTime & shouldLock)
             {
                 Application.Current.Dispatcher.Invoke(new Action(async () =>
                 {
@@ -1615,7 +1615,7 @@ namespace IPMIAdmin
             }
             else
             {
-                if (!iS_LOCK_FIX_TIME && !shouldLock)
+                if (!isLockFixTime && !shouldLock)
                 {
                     Application.Current.Dispatcher.Invoke(new Action(async () =>
                     {
@@ -1640,11 +1640,11 @@ namespace IPMIAdmin
             SetBurnInMask(true);
             await Task.Run(async () =>
             {
-                mIsBurnInIng = true;
+                mIsBurningIn = true;
                 mIsBurnInWaiting = false;
                 int count_Original = 0;
                 int count_Actual = 0;
-                while (mIsBurnInIng)
+                while (mIsBurningIn)
                 {
                     count_Original++;
                     Tools.Utility_General.LogLineWithTime("While A");
@@ -1658,7 +1658,7 @@ namespace IPMIAdmin
                         tbk_burn_in_test_status.Text = string.Format("BurnIn Round {0}: HTTPS GO", count_Actual);
                     }));
 
-                    if (mIsBurnInIng)
+                    if (mIsBurningIn)
                     {
                         Tools.Utility_General.SaveLogWithTime(mLogFolder, mLogFilename, "BurnHTTPS");
                     }
@@ -1715,11 +1715,11 @@ namespace IPMIAdmin
 
         private void SetBurnInWait(string value)
         {
-            if (mIsBurnInIng)
+            if (mIsBurningIn)
             {
                 if (value.Equals("failure"))
                 {
-                    mIsBurnInIng = false;
+                    mIsBurningIn = false;
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
                         tbk_burn_in_test_status.Text += "\nResult: Fail";
@@ -1777,7 +1777,7 @@ namespace IPMIAdmin
             return hex;
         }
 
-        private object GexHexPort(string para_Server_Port)
+        private object GetHexPort(string para_Server_Port)
         {
             int tmp;
             int.TryParse(para_Server_Port, out tmp);

@@ -21,7 +21,7 @@ namespace Tools
         /// <summary>
         /// The last drag position. (-1,-1) after mouse down means no move has been seen yet.
         /// </summary>
-        Point mTemp;
+        Point mLastDragPosition;
 
 
        
@@ -70,9 +70,9 @@ namespace Tools
 
                 // The first move after mouse down has no earlier range to undo. A repeat of the
                 // previous position returns before any repainting.
-                if ((mTemp.X != -1) && (mTemp.Y != -1))
+                if ((mLastDragPosition.X != -1) && (mLastDragPosition.Y != -1))
                 {
-                    if (mTemp == pos)
+                    if (mLastDragPosition == pos)
                         return;
 
                     mTempTextRange = new TextRange(mStartSelectPosition, mTempSelectPosition);
@@ -80,8 +80,8 @@ namespace Tools
                              new SolidColorBrush(Colors.AliceBlue));
                 }
 
-                mTemp = pos;
-                mTempSelectPosition = this.GetPositionFromPoint(mTemp, true);
+                mLastDragPosition = pos;
+                mTempSelectPosition = this.GetPositionFromPoint(mLastDragPosition, true);
 
 
                 mTextRange = new TextRange(mStartSelectPosition, textPointer);
@@ -95,8 +95,8 @@ namespace Tools
         {
             mSelecting = true;
 
-            mTemp.X = -1;
-            mTemp.Y = -1;
+            mLastDragPosition.X = -1;
+            mLastDragPosition.Y = -1;
 
             base.OnMouseDown(e);           
 
