@@ -1412,13 +1412,12 @@ namespace IPMIAdmin
             startInfo.FileName = mPath_IPMI_UTIL;
             startInfo.Arguments = parameter;
             startInfo.WindowStyle = ProcessWindowStyle.Normal;
-            string tmp = parameter;
-            Tools.Utility_General.LogLineWithTime(mSetting_AutoLogEnabled, mDetailLogFileName, HidePassword(tmp));
+            Tools.Utility_General.LogLineWithTime(mSetting_AutoLogEnabled, mDetailLogFileName, HidePassword(parameter));
             try
             {
                 mLog_IPMI_UTIL_General = "";
                 mForceStop = false;
-                StartProcess("", description, "", tmp, startInfo, OutputHandler_IPMI_UTIL_General, tbk_detail, true);
+                StartProcess("", description, "", parameter, startInfo, OutputHandler_IPMI_UTIL_General, tbk_detail, true);
 
                 if (mSetting_HideDetailEnabled)
                 {

@@ -22,7 +22,7 @@ namespace Tools
         {
             // The delegate runs on the UI thread. When the caller is already that thread, Invoke
             // runs it directly.
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
                 if (tbk == null)
                     return;
@@ -37,7 +37,7 @@ namespace Tools
         /// </summary>
         static public void TbkInlinesAdd_Bold(string log, System.Windows.Controls.TextBlock tbk)
         {
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
                 if (tbk == null)
                     return;
@@ -48,7 +48,7 @@ namespace Tools
 
         static public void TbkInlinesAdd_Italic(string log, System.Windows.Controls.TextBlock tbk)
         {
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
                 if (tbk == null)
                     return;
@@ -58,7 +58,7 @@ namespace Tools
         }
         static public void TbkInlinesAdd_Blue(string log, System.Windows.Controls.TextBlock tbk)
         {
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
                 if (tbk == null)
                     return;
@@ -69,7 +69,7 @@ namespace Tools
 
         static public void TbkInlinesAdd_Underline(string log, System.Windows.Controls.TextBlock tbk)
         {
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
                 if (tbk == null)
                     return;
@@ -90,7 +90,7 @@ namespace Tools
                 return;
 
 
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
                 if (tbk == null)
                     return;
@@ -167,7 +167,7 @@ namespace Tools
                 return;
 
 
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
                 if (tbk == null)
                     return;
@@ -189,7 +189,7 @@ namespace Tools
                 return;
 
 
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
 
 
@@ -210,7 +210,7 @@ namespace Tools
                 return;
 
 
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
 
                 if (tbk == null)
@@ -226,7 +226,7 @@ namespace Tools
                 return;
 
 
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
 
                 if (tbk == null)
@@ -242,7 +242,7 @@ namespace Tools
             if (show == false)
                 return;
 
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
                 if (tbk == null)
                     return;
@@ -259,7 +259,7 @@ namespace Tools
             if (show == false)
                 return;
 
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
                 if (tbk == null)
                     return;
@@ -277,7 +277,7 @@ namespace Tools
             if (show == false)
                 return;
 
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
                 if (tbk == null)
                     return;
@@ -299,7 +299,7 @@ namespace Tools
             if (show == false)
                 return;
 
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
                 if (tbk == null)
                     return;
@@ -320,7 +320,7 @@ namespace Tools
                 return;
 
 
-            Application.Current.Dispatcher.Invoke((Action)delegate ()
+            Application.Current.Dispatcher.Invoke(delegate ()
             {
 
 
