@@ -1691,7 +1691,7 @@ namespace IPMIAdmin
             Tools.Utility_General.LogLineWithTime("WaitForThisRoundDone In");
             while (mIsBurnInWaiting && mShouldRun)
             {
-                Thread.Sleep(100);
+                Thread.Sleep(GAP_MS);
             }
             Tools.Utility_General.LogLineWithTime("WaitForThisRoundDone Out");
         }
